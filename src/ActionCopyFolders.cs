@@ -53,6 +53,7 @@ namespace CustomActions
         public override void Uninstall(System.Collections.IDictionary savedState)
         {
             base.Uninstall(savedState);
+            RemoveAll(new DirectoryInfo(savedState["targetDir"].ToString()));
         }
 
         public override void Commit(System.Collections.IDictionary savedState)

@@ -82,6 +82,19 @@ namespace CustomActions
         }
 
         [Fact]
+        public void UninstallRemovesInstalledFilesAndKeepsFolders()
+        {
+            Hashtable state = Install(Prepare());
+            string target = (string)state["targetDir"];
+
+            action.Uninstall(state);
+
+            Assert.False(File.Exists(Path.Combine(target, "top.txt")));
+            Assert.False(File.Exists(Path.Combine(target, "Docs", "Sub", "doc.txt")));
+            Assert.True(Directory.Exists(Path.Combine(target, "Docs", "Sub")));
+        }
+
+        [Fact]
         public void DumpdataLogsSavedStateAndContextParameters()
         {
             string media = Prepare();
