@@ -125,7 +125,8 @@ namespace CustomActions
             }
             catch (IOException ioex)
             {
-                // Ignore if it fails
+                // Pass it on, so that a folder left uncopied fails the install.
+                throw;
             }
         }
 

@@ -82,6 +82,17 @@ namespace CustomActions
         }
 
         [Fact]
+        public void InstallFailsWhenASubfolderCannotBeCreated()
+        {
+            string media = Prepare();
+            string target = (string)Install(media)["targetDir"];
+            Directory.Delete(Path.Combine(target, "Docs"), true);
+            File.WriteAllText(Path.Combine(target, "Docs"), "old");
+
+            Assert.Throws<IOException>(() => Install(media));
+        }
+
+        [Fact]
         public void UninstallRemovesInstalledFilesAndKeepsFolders()
         {
             Hashtable state = Install(Prepare());
