@@ -29,8 +29,6 @@ namespace CustomActions
 
             CopyAll(source, target);
 
-            DirectoryInfo[] directories = target.GetDirectories();
-
             foreach (var dr in target.GetDirectories())
             {
                 // The match is on the whole path, so any top-level folder whose full path contains
