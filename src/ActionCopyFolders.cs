@@ -152,11 +152,11 @@ namespace CustomActions
                 }
 
                 // Remove the files of each subdirectory using recursion.
-                foreach (DirectoryInfo diSourceSubDir in target.GetDirectories())
+                foreach (DirectoryInfo diTargetSubDir in target.GetDirectories())
                 {
                     // This only deletes files, so the folder tree itself stays in place. Files
                     // marked read-only make Delete throw and are skipped.
-                    RemoveAll(diSourceSubDir);
+                    RemoveAll(diTargetSubDir);
                 }
             }
             catch (IOException ioex)
